@@ -574,6 +574,9 @@ namespace Csla
             _ActiveIndicator = dr.GetBoolean(nameof(eSystemCacheControl.ActiveIndicator));
             _Description = dr.GetString(nameof(eSystemCacheControl.Description));
             _RowVersion = (byte[])dr.GetValue(nameof(eSystemCacheControl.RowVersion));
+            // A loaded row exists and is clean, so saving its list updates it rather than
+            // inserting it again.
+            MarkOld();
         }
 
         private void PopulateProperties(System.Data.Common.DbDataReader dr)

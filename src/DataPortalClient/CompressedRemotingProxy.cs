@@ -3,7 +3,6 @@ using System.Runtime.Remoting.Channels;
 using System.Collections;
 using System.Runtime.Serialization.Formatters.Binary;
 using Csla.Server;
-using Csla.Properties;
 
 namespace Csla.DataPortalClient
 { 

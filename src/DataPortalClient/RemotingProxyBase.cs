@@ -5,7 +5,6 @@ using System.Net;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using Csla.Server;
-using Csla.Properties;
 using Csla.Server.Hosts;
 
 namespace Csla.DataPortalClient

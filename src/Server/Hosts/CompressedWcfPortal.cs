@@ -3,6 +3,7 @@ using System.ServiceModel;
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
 using Csla.Server;
+using Csla.CompressedWcfPortalClient;
 
 namespace Csla.Server.Hosts
 {
