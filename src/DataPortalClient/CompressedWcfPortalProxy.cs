@@ -125,7 +125,7 @@ namespace Csla.DataPortalClient
       return "Hello World!";
     }
 
-    private static System.ServiceModel.Channels.Binding GetBinding(
+    public static System.ServiceModel.Channels.Binding GetBinding(
       string absoluteUri,
       int openTimeoutSeconds = 30,
       int closeTimeoutSeconds = 30,
