@@ -39,9 +39,10 @@ namespace Csla.Linq
         string key = property.DeclaringType.FullName + ":" + property.Name;
         if (!attributeCache.ContainsKey(key))
         {
-          // Passing true includes attributes inherited from base declarations; the array is stored
-          // once per key and later calls return the same array.
-          result = property.GetCustomAttributes(true).OfType<Attribute>().ToArray();
+          // Passing true includes attributes inherited from base declarations (PropertyInfo's own
+          // GetCustomAttributes ignores that flag); the array is stored once per key and later
+          // calls return the same array.
+          result = Attribute.GetCustomAttributes(property, true);
           // Entering write mode from the upgradeable read lock lets other readers finish first and
           // keeps two threads from filling the same key at once.
           rwLock.EnterWriteLock();
