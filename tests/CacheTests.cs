@@ -18,9 +18,15 @@ namespace Csla.Tests
     }
   }
 
-  public class CacheTests
+  public class CacheTests : IDisposable
   {
     private static readonly string Today = DateTime.Now.ToString("dd-MMM-yyyy");
+
+    public void Dispose()
+    {
+      TestDatabase.ResetCacheControls();
+      CSLACache.Disable();
+    }
 
     [Fact]
     public void ItemsAreAddedFetchedAndRemovedByCaseInsensitiveKeys()
@@ -70,26 +76,18 @@ namespace Csla.Tests
     {
       string name = typeof(CachedCountryList).FullName;
       TestDatabase.ResetCacheControls(name);
-      try
-      {
-        CSLACache.Enable();
-        TestDatabase.Execute("UPDATE SystemParameter SET Value = 'never' WHERE SystemParameterID = 502");
-        CSLACache.Load();
-        Assert.IsType<CachedCountryList>(CSLACache.Get(name));
-        Assert.Equal(Today, TestDatabase.Parameter(502));
-        Assert.Equal(Today, CSLACache.LastLoadDate);
+      CSLACache.Enable();
+      TestDatabase.Execute("UPDATE SystemParameter SET Value = 'never' WHERE SystemParameterID = 502");
+      CSLACache.Load();
+      Assert.IsType<CachedCountryList>(CSLACache.Get(name));
+      Assert.Equal(Today, TestDatabase.Parameter(502));
+      Assert.Equal(Today, CSLACache.LastLoadDate);
 
-        CSLACache.Disable();
-        TestDatabase.Execute("UPDATE SystemParameter SET Value = 'never' WHERE SystemParameterID = 502");
-        CSLACache.Load();
-        Assert.Null(CSLACache.Get(name));
-        Assert.Equal(Today, TestDatabase.Parameter(502));
-      }
-      finally
-      {
-        TestDatabase.ResetCacheControls();
-        CSLACache.Disable();
-      }
+      CSLACache.Disable();
+      TestDatabase.Execute("UPDATE SystemParameter SET Value = 'never' WHERE SystemParameterID = 502");
+      CSLACache.Load();
+      Assert.Null(CSLACache.Get(name));
+      Assert.Equal(Today, TestDatabase.Parameter(502));
     }
 
     [Fact]
@@ -98,22 +96,15 @@ namespace Csla.Tests
       TestDatabase.ResetCacheControls("Csla.Tests.Active", "Csla.Tests.Inactive");
       TestDatabase.Execute("UPDATE SystemCacheControl SET ActiveIndicator = 0, UserCacheIndicator = 1 WHERE CSLABusinessObjectName = 'Csla.Tests.Inactive'");
       TestDatabase.Execute("INSERT INTO SystemCacheControl VALUES ('CSLA.SYSTEMPARAMETER', 'Parameters', 1, 1, '', fNewRowVersion())");
-      try
-      {
-        CSLACache.Clear();
-        Assert.True(CSLACache.IsCacheable("Csla.Tests.Active"));
-        Assert.False(CSLACache.IsCacheable("Csla.Tests.Inactive"));
-        Assert.False(CSLACache.IsCacheable("Csla.Tests.Unknown"));
-        Assert.False(CSLACache.IsCacheable("CSLA.SYSTEMPARAMETER"));
-        Assert.True(CSLACache.IsUserCacheable("Csla.Tests.Inactive"));
-        Assert.False(CSLACache.IsUserCacheable("Csla.Tests.Active"));
-      }
-      finally
-      {
-        TestDatabase.Execute("DELETE FROM SystemCacheControl WHERE CSLABusinessObjectName = 'CSLA.SYSTEMPARAMETER'");
-        TestDatabase.ResetCacheControls();
-        CSLACache.Clear();
-      }
+      CSLACache.Clear();
+      TestDatabase.Execute("DELETE FROM SystemCacheControl WHERE CSLABusinessObjectName = 'CSLA.SYSTEMPARAMETER'");
+
+      Assert.True(CSLACache.IsCacheable("Csla.Tests.Active"));
+      Assert.False(CSLACache.IsCacheable("Csla.Tests.Inactive"));
+      Assert.False(CSLACache.IsCacheable("Csla.Tests.Unknown"));
+      Assert.False(CSLACache.IsCacheable("CSLA.SYSTEMPARAMETER"));
+      Assert.True(CSLACache.IsUserCacheable("Csla.Tests.Inactive"));
+      Assert.False(CSLACache.IsUserCacheable("Csla.Tests.Active"));
     }
 
     [Fact]
@@ -121,28 +112,20 @@ namespace Csla.Tests
     {
       string name = typeof(CachedCountryList).FullName;
       TestDatabase.ResetCacheControls(name);
-      try
-      {
-        CSLACache.Clear();
-        CachedCountryList countries = CachedCountryList.GetList();
-        CSLACache.Add("Csla.Tests.Tools", "jo", new List<int> { 1, 2, 3 });
-        CSLACache.Add("Csla.Tests.ByRegion", name, "Europe", countries);
+      CSLACache.Clear();
+      CachedCountryList countries = CachedCountryList.GetList();
+      CSLACache.Add("Csla.Tests.Tools", "jo", new List<int> { 1, 2, 3 });
+      CSLACache.Add("Csla.Tests.ByRegion", name, "Europe", countries);
 
-        CSLACache.GetCollection();
-        SystemCacheControlReadOnlyCollection rows = CSLACache.GetCollection();
+      CSLACache.GetCollection();
+      SystemCacheControlReadOnlyCollection rows = CSLACache.GetCollection();
 
-        Assert.True(rows.Single(r => r.CSLABusinessObjectName == name).IsCached);
-        Assert.Equal(2, rows.Single(r => !r.IsCslaBusinessObject && r.DisplayName == name).NumberofRecordsCached);
-        Assert.Equal(3, rows.Single(r => r.UserName == "jo").NumberofRecordsCached);
-        SystemCacheControlReadOnly byRegion = rows.Single(r => r.CriteriaKey == "Europe");
-        Assert.Equal("CachedCountryList", byRegion.DisplayName);
-        Assert.Equal(2, byRegion.NumberofRecordsCached);
-      }
-      finally
-      {
-        TestDatabase.ResetCacheControls();
-        CSLACache.Clear();
-      }
+      Assert.True(rows.Single(r => r.CSLABusinessObjectName == name).IsCached);
+      Assert.Equal(2, rows.Single(r => !r.IsCslaBusinessObject && r.DisplayName == name).NumberofRecordsCached);
+      Assert.Equal(3, rows.Single(r => r.UserName == "jo").NumberofRecordsCached);
+      SystemCacheControlReadOnly byRegion = rows.Single(r => r.CriteriaKey == "Europe");
+      Assert.Equal("CachedCountryList", byRegion.DisplayName);
+      Assert.Equal(2, byRegion.NumberofRecordsCached);
     }
 
     [Fact]

@@ -50,7 +50,7 @@ namespace Csla.Tests
     }
   }
 
-  public class PortalTests : IClassFixture<PortalServers>
+  public class PortalTests : IClassFixture<PortalServers>, IDisposable
   {
     public static readonly TheoryData<Type, string> Portals = new TheoryData<Type, string>
     {
@@ -63,21 +63,19 @@ namespace Csla.Tests
     public void ObjectsAreSavedAndFetchedThroughThePortal(Type proxy, string urlSetting)
     {
       TestDatabase.ResetCacheControls();
-      using (UsePortal(proxy, urlSetting))
-      {
-        Assert.Equal("Hello World!", ((IDataPortalProxy)Activator.CreateInstance(proxy)).HelloWorld());
-        SystemCacheControl row = SystemCacheControl.NewObject();
-        row.CSLABusinessObjectName = "Csla.Tests.Remote";
-        row = row.Save();
-        Assert.False(row.IsNew);
-        row.DisplayName = "Remote";
-        row.Save();
+      UsePortal(proxy, urlSetting);
+      Assert.Equal("Hello World!", ((IDataPortalProxy)Activator.CreateInstance(proxy)).HelloWorld());
+      SystemCacheControl row = SystemCacheControl.NewObject();
+      row.CSLABusinessObjectName = "Csla.Tests.Remote";
+      row = row.Save();
+      Assert.False(row.IsNew);
+      row.DisplayName = "Remote";
+      row.Save();
 
-        SystemCacheControls list = SystemCacheControls.GetList();
-        Assert.Contains(list, r => r.CSLABusinessObjectName == "Csla.Tests.Remote" && r.DisplayName == "Remote");
-        SystemCacheControl.DeleteObject("Csla.Tests.Remote");
-        Assert.Empty(SystemCacheControls.GetList("Csla.Tests.Remote"));
-      }
+      SystemCacheControls list = SystemCacheControls.GetList();
+      Assert.Contains(list, r => r.CSLABusinessObjectName == "Csla.Tests.Remote" && r.DisplayName == "Remote");
+      SystemCacheControl.DeleteObject("Csla.Tests.Remote");
+      Assert.Empty(SystemCacheControls.GetList("Csla.Tests.Remote"));
     }
 
     [Theory]
@@ -85,26 +83,21 @@ namespace Csla.Tests
     public void AServerErrorReachesTheCaller(Type proxy, string urlSetting)
     {
       Type local = Assert.ThrowsAny<Exception>(() => SystemCacheControl.GetObject("Csla.Tests.Missing")).GetType();
-      using (UsePortal(proxy, urlSetting))
-      {
-        Assert.IsType(local, Record.Exception(() => SystemCacheControl.GetObject("Csla.Tests.Missing")));
-      }
+      UsePortal(proxy, urlSetting);
+      Assert.IsType(local, Record.Exception(() => SystemCacheControl.GetObject("Csla.Tests.Missing")));
     }
 
-    private static IDisposable UsePortal(Type proxy, string urlSetting)
+    public void Dispose()
+    {
+      ApplicationContext.DataPortalProxy = null;
+      ApplicationContext.DataPortalUrl = null;
+      TestDatabase.ResetCacheControls();
+    }
+
+    private static void UsePortal(Type proxy, string urlSetting)
     {
       ApplicationContext.DataPortalProxy = proxy.AssemblyQualifiedName;
       ApplicationContext.DataPortalUrl = new Uri(ConfigurationManager.AppSettings[urlSetting]);
-      return new Restore();
-    }
-
-    private sealed class Restore : IDisposable
-    {
-      public void Dispose()
-      {
-        ApplicationContext.DataPortalProxy = null;
-        ApplicationContext.DataPortalUrl = null;
-      }
     }
   }
 }

@@ -5,8 +5,13 @@ using Xunit;
 
 namespace Csla.Tests
 {
-  public class SystemDatabaseTests
+  public class SystemDatabaseTests : IDisposable
   {
+    public void Dispose()
+    {
+      TestDatabase.ResetCacheControls();
+    }
+
     [Fact]
     public void SystemParameterSaveWritesTheValue()
     {
