@@ -13,10 +13,6 @@ namespace Csla.Core
   /// </summary>
   public interface IEditableBusinessObject
   {
-    bool IsNew { get; }
-    bool IsDirty { get; }
-    bool IsDeleted { get; }
-
     /// <summary>
     /// Marks the child deleted when its list removes it.
     /// </summary>
