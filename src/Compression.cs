@@ -93,9 +93,10 @@ namespace Csla
     }
 
     /// <summary>
-    /// Decompresses and deserializes an object.
+    /// Decompresses and deserializes an object. A server passes a binder that refuses the types it
+    /// does not trust.
     /// </summary>
-    public static object DecompressAndDeserialize(byte[] source)
+    public static object DecompressAndDeserialize(byte[] source, System.Runtime.Serialization.SerializationBinder binder = null)
     {
       if (source != null)
       {
@@ -104,6 +105,7 @@ namespace Csla
           using (MemoryStream buffer = DecompressStream(compressed))
           {
             System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+            formatter.Binder = binder;
             object result = formatter.Deserialize(buffer);
             return result;
           }

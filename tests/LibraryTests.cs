@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
 using System.Diagnostics;
@@ -178,6 +179,14 @@ namespace Csla.Tests
         Trace.Listeners.Remove(listener);
       }
       Assert.Contains("Untrusted type encountered: System.Version", log.ToString());
+
+      // Untrusted type arguments, delegates and reflection members are refused; built-in arguments pass.
+      Assert.Empty((Dictionary<string, int>)formatter.Deserialize(Serialize(new Dictionary<string, int>())));
+      foreach (object untrusted in new object[] { new Dictionary<string, Version>(), new Comparison<string>(string.Compare), typeof(string).GetMethod("Trim", Type.EmptyTypes) })
+        Assert.StartsWith("Untrusted type encountered", Assert.ThrowsAny<Exception>(() => formatter.Deserialize(Serialize(untrusted))).Message);
+      // The WCF portal host reads requests through the binder.
+      Assert.Equal("Untrusted type encountered: System.Version", Assert.ThrowsAny<Exception>(() =>
+        new CompressedWcfPortal().Fetch(Compression.SerializeAndCompress(new Version(1, 2)))).Message);
     }
 
     [Fact]
@@ -189,6 +198,7 @@ namespace Csla.Tests
 
       binder.LoadTrustedTypes();
       Assert.IsType<TrustedNote>(formatter.Deserialize(Serialize(new TrustedNote())));
+      Assert.ThrowsAny<Exception>(() => formatter.Deserialize(Serialize(new Version(1, 2))));
     }
 
     [Fact]

@@ -90,7 +90,8 @@ namespace Csla
 
     private static DataPortalContext Context()
     {
-      return new DataPortalContext(ApplicationContext.User);
+      // With Windows authentication the server runs as its own user, so no principal is sent.
+      return new DataPortalContext(ApplicationContext.AuthenticationType == "Windows" ? null : ApplicationContext.User);
     }
 
     private static bool IsRunLocal(Type objectType, string methodName)

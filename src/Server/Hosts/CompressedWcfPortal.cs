@@ -11,7 +11,7 @@ namespace Csla.Server.Hosts
   {
     public byte[] Create(byte[] requestData)
     {
-      CreateRequest request = (CreateRequest)Compression.DecompressAndDeserialize(requestData);
+      CreateRequest request = (CreateRequest)Compression.DecompressAndDeserialize(requestData, SafeBinder.CMBinder);
       DataPortal portal = new DataPortal();
 
       object result;
@@ -35,7 +35,7 @@ namespace Csla.Server.Hosts
 
     public byte[] Fetch(byte[] requestData)
     {
-      FetchRequest request = (FetchRequest)Compression.DecompressAndDeserialize(requestData);
+      FetchRequest request = (FetchRequest)Compression.DecompressAndDeserialize(requestData, SafeBinder.CMBinder);
       DataPortal portal = new DataPortal();
 
       object result;
@@ -60,7 +60,7 @@ namespace Csla.Server.Hosts
 
     public byte[] Update(byte[] requestData)
     {
-      UpdateRequest request = (UpdateRequest)Compression.DecompressAndDeserialize(requestData);
+      UpdateRequest request = (UpdateRequest)Compression.DecompressAndDeserialize(requestData, SafeBinder.CMBinder);
       DataPortal portal = new DataPortal();
 
       object result;
@@ -85,7 +85,7 @@ namespace Csla.Server.Hosts
 
     public byte[] Delete(byte[] requestData)
     {
-      DeleteRequest request = (DeleteRequest)Compression.DecompressAndDeserialize(requestData);
+      DeleteRequest request = (DeleteRequest)Compression.DecompressAndDeserialize(requestData, SafeBinder.CMBinder);
       DataPortal portal = new DataPortal();
 
       object result;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.Linq;
 using System.Runtime.Serialization;
 using Csla.Server.Hosts;
 
@@ -30,7 +31,8 @@ namespace Csla.Server.Hosts
             {
                 if (IsTrustedTypesEnabled && ConfigurationManager.AppSettings["TrustedDeserializationList"] != null)
                 {
-                    string[] trustedNS = ConfigurationManager.AppSettings["TrustedDeserializationList"].Split(',');
+                    string[] trustedNS = ConfigurationManager.AppSettings["TrustedDeserializationList"].Split(',')
+                        .Select(ns => ns.Trim()).Where(ns => ns.Length > 0).ToArray();
                     trustedTypes.AddRange(trustedNS);
                 }
             }
@@ -47,7 +49,6 @@ namespace Csla.Server.Hosts
             ,"Wilson.ORMapper","ValviVik.CPPNativeProxy","ValviVik.CribMaster.BOL"
             , "ValviVik.CribMaster.Crystal","ValviVik.CribMaster.Data","System.Collections"
             ,"System.Guid","System.UnitySerializationHolder","System.Text.StringBuilder"
-            , "System.DelegateSerializationHolder", "System.Reflection.MemberInfoSerializationHolder"
             , "System.IO.FileInfo", "System.Globalization", "System.IntPtr"
             , "ADOXBridge", "CmAgent", "CmAgentPrint", "CMMobileConsole", "CMSchemaUpdate", "CMSchemaUpdate.Properties"
             , "CommonResources", "CribMaster.Remote", "CribMaster.Remote.Properties", "Csla.Core"
@@ -55,6 +56,7 @@ namespace Csla.Server.Hosts
             , "Csla.Linq", "Csla.Properties", "Csla.Reflection", "Csla.Security", "Csla.Serialization", "Csla.Server"
             , "Csla.Server.Hosts", "Csla.Server.Hosts.WcfChannel", "Csla.Validation", "Csla.Web", "Csla.Web.Design"
             , "Csla.WebServiceHost", "Csla.Windows", "Csla.Workflow", "Csla.WORMapper", "Csla.WORMapper.Config"
+            , "Csla.SystemCacheControl", "Csla.SystemParameter"
             , "Csla.WORMapper.DataPortalClient", "Csla.WORMapper.Internals", "Csla.WORMapper.Properties", "Csla.WORMapper.Util"
             , "Csla.WORMapper.Util.Schema", "Csla.WORMapper.Validation", "Csla.Wpf", "Wilson.ORMapper"
             , "Wilson.ORMapper.Internals", "Wilson.ORMapper.Internals.Providers", "Wilson.ORMapper.Query"
@@ -92,6 +94,7 @@ namespace Csla.Server.Hosts
                     if (_cmBinder == null)
                     {
                         _cmBinder = new SafeBinder();
+                        _cmBinder.LoadTrustedTypes();
 
                     }
                 }
@@ -124,6 +127,22 @@ namespace Csla.Server.Hosts
                 {
                     isValid = true;
                     break;
+                }
+            }
+            // The runtime resolves the type arguments of a generic type without asking the binder,
+            // so each must be trusted too, or be a built-in type such as string or int.
+            int arguments = typeName.IndexOf("[[", StringComparison.Ordinal);
+            if (isValid && arguments > 0)
+            {
+                foreach (var argument in typeName.Substring(arguments).Split('['))
+                {
+                    string name = argument.Split(',', ']')[0].Trim();
+                    if (name.Length > 0 && !IsValidType(name))
+                    {
+                        Type builtIn = Type.GetType(name);
+                        if (builtIn == null || (Type.GetTypeCode(builtIn) == TypeCode.Object && builtIn != typeof(object)))
+                            isValid = false;
+                    }
                 }
             }
             return isValid;
