@@ -9,11 +9,14 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization.Formatters.Binary;
+using System.Security.Cryptography;
 using System.Text;
 using Csla.Data;
 using Csla.Linq;
 using Csla.Security;
 using Csla.Server.Hosts;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.OpenSsl;
 using Xunit;
 
 namespace Csla.Tests
@@ -220,6 +223,13 @@ namespace Csla.Tests
       Assert.Equal(data, verified);
       signed[signed.Length - 1] ^= 1;
       Assert.False(WSDataPortalVerifier.VerifyData(signed, out verified));
+
+      // The same key in the traditional "RSA PRIVATE KEY" form signs too.
+      var traditional = new StringWriter();
+      new PemWriter(traditional).WriteObject((AsymmetricKeyParameter)new PemReader(File.OpenText("signing-key.pem")).ReadObject());
+      Assert.StartsWith("-----BEGIN RSA PRIVATE KEY-----", traditional.ToString());
+      byte[] signature = WSDataPortalVerifier.GetRSAProviderFromPem(traditional.ToString(), null).SignData(data, SHA256.Create());
+      Assert.True(WSDataPortalVerifier.VerifySignedHash(data, signature, "signing-cert.pem"));
     }
 
     [Fact]

@@ -128,6 +128,9 @@ namespace Csla.Security
             }
 
             var ob = pem.ReadObject();
+            // A traditional "RSA PRIVATE KEY" file is read as a key pair; its private half signs.
+            if (ob is AsymmetricCipherKeyPair)
+                ob = ((AsymmetricCipherKeyPair)ob).Private;
             if (ob is RsaPrivateCrtKeyParameters)
                 return gpr2(rsaKey, ob as RsaPrivateCrtKeyParameters);
             else
