@@ -189,13 +189,13 @@ namespace Csla
         /// </summary>
         public static void Remove(string key)
         {
-            // For per-user entries this removes only the plain key, not the "KEY.[user]" entries;
-            // only their tracking rows are dropped below.
+            // Per-user entries are cached as "KEY.[user]", so each is removed with its tracking row.
             CacheManager.Remove(key.ToUpper());
             for (int i = 0; i < _UserCslaCacheItems.Count; i++)
             {
                 if (((UserCslaCachedItem)_UserCslaCacheItems[i]).Key == key)
                 {
+                    CacheManager.Remove(key.ToUpper() + ".[" + ((UserCslaCachedItem)_UserCslaCacheItems[i]).UserName + "]");
                     _UserCslaCacheItems.Remove(_UserCslaCacheItems[i]);
                     // Steps back so the element that shifted into slot i after the removal is
                     // still checked.

@@ -41,6 +41,11 @@ namespace Csla.Tests
       CSLACache.Remove("Csla.Tests.Colours");
       Assert.Null(CSLACache.Get("csla.tests.colours"));
       Assert.Equal(count, CSLACache.Count);
+
+      CSLACache.Add("Csla.Tests.Mine", "jo", colours);
+      Assert.True(CSLACache.CacheManager.Contains("CSLA.TESTS.MINE.[jo]"));
+      CSLACache.Remove("Csla.Tests.Mine");
+      Assert.False(CSLACache.CacheManager.Contains("CSLA.TESTS.MINE.[jo]"));
     }
 
     [Fact]
