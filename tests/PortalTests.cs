@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
 using System.Configuration;
+using System.Net;
+using System.Net.Sockets;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Http;
@@ -85,6 +87,36 @@ namespace Csla.Tests
       Type local = Assert.ThrowsAny<Exception>(() => SystemCacheControl.GetObject("Csla.Tests.Missing")).GetType();
       UsePortal(proxy, urlSetting);
       Assert.IsType(local, Record.Exception(() => SystemCacheControl.GetObject("Csla.Tests.Missing")));
+    }
+
+    [Fact]
+    public void AnUpdateIsNotSentAgainAfterAWebError()
+    {
+      // A server that reads each request and drops the connection unanswered.
+      var server = new TcpListener(IPAddress.Loopback, 0);
+      server.Start();
+      int requests = 0;
+      var serve = new Thread(() =>
+      {
+        try
+        {
+          while (true)
+            using (TcpClient client = server.AcceptTcpClient())
+            {
+              requests++;
+              client.GetStream().Read(new byte[65536], 0, 65536);
+            }
+        }
+        catch (SocketException) { }
+      });
+      serve.Start();
+      ApplicationContext.DataPortalProxy = typeof(CompressedRemotingProxy).AssemblyQualifiedName;
+      ApplicationContext.DataPortalUrl = new Uri("http://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port + "/RemotingPortal.rem");
+
+      Assert.ThrowsAny<Exception>(() => new Tool { Name = "Saw" }.Save());
+      server.Stop();
+      serve.Join();
+      Assert.Equal(1, requests);
     }
 
     public void Dispose()

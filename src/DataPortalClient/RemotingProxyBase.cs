@@ -85,14 +85,8 @@ namespace Csla.DataPortalClient
     /// <param name="context">Context data from the client.</param>
     public DataPortalResult Update(object obj, DataPortalContext context)
     {
-      try
-      {
-        return Portal.Update(obj, context);
-      }
-      catch (WebException)
-      {
-        return Portal.Update(obj, context);
-      }
+      // Not sent again after a web error: the server may already have applied the update.
+      return Portal.Update(obj, context);
     }
 
     /// <summary>
