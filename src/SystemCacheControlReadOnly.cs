@@ -160,7 +160,7 @@ namespace Csla
                 if (_NumberofRecordsCached == null)
                 {
                     // The count is only filled when the entry is cached and its value can be cast
-                    // to IBindingList. Otherwise the field stays null for the cast below.
+                    // to IBindingList. Otherwise the field stays null and the count reads 0.
                     if (IsCached)
                     {
                         // The entry is fetched under the same upper-cased key used by the Contains
@@ -179,7 +179,7 @@ namespace Csla
                         { }
                     }
                 }
-                return (Int32)_NumberofRecordsCached; 
+                return _NumberofRecordsCached ?? 0; 
             }
         }
 

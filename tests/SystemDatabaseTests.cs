@@ -103,6 +103,8 @@ namespace Csla.Tests
       Assert.Equal("ReadOnly", row.DisplayName);
       Assert.Equal("Test row", row.Description);
       Assert.True(row.UserCacheIndicator && row.ActiveIndicator && row.IsCslaBusinessObject);
+      Assert.False(row.IsCached);
+      Assert.Equal(0, row.NumberofRecordsCached);
 
       SystemCacheControlReadOnlyCollection all = SystemCacheControlReadOnlyCollection.GetList();
       Assert.Equal(Convert.ToInt32(TestDatabase.Scalar("SELECT COUNT(*) FROM SystemCacheControl")), all.Count);
