@@ -44,9 +44,10 @@ BEGIN
 END //
 
 CREATE PROCEDURE pSystemParameterUpdate(IN SystemParameterID INT, IN Value VARCHAR(250),
-  IN UserName VARCHAR(100), IN RowVersion BINARY(8))
+  IN UserName VARCHAR(100), INOUT RowVersion BINARY(8))
 BEGIN
-  UPDATE SystemParameter p SET p.Value = Value, p.RowVersion = fNewRowVersion()
+  SET RowVersion = fNewRowVersion();
+  UPDATE SystemParameter p SET p.Value = Value, p.RowVersion = RowVersion
   WHERE p.SystemParameterID = SystemParameterID;
 END //
 

@@ -286,6 +286,9 @@ namespace Csla
 					this.PopulateProperties(dataReader);
 				}
 			}
+			// The rules were added before the data type was loaded, so its format rule is added here.
+			if (_DataType == "Boolean")
+				ValidationRules.AddInstanceRule(CommonRules.RegExMatch, new CommonRules.RegExRuleArgs("Value", CommonRules.RegExPatterns.True_Or_False));
 		}
 
 		#endregion
@@ -316,7 +319,7 @@ namespace Csla
 					database.AddInParameter(command, "p_SystemParameterID", DbType.Int32, this._SystemParameterID);
 					database.AddInParameter(command, "p_Value", DbType.String, this._Value);
 					// The Oracle update sends no row version.
-					database.AddInParameter(command, "p_UserName", DbType.String, Csla.ApplicationContext.User.Identity.Name);
+					database.AddInParameter(command, "p_UserName", DbType.String, Csla.ApplicationContext.User == null ? System.Environment.UserName : Csla.ApplicationContext.User.Identity.Name);
 					database.ExecuteNonQuery(command);
 					// Closes the command's connection if it is still open after the call.
 					if (command.Connection.State != System.Data.ConnectionState.Closed)
@@ -327,8 +330,8 @@ namespace Csla
 					System.Data.Common.DbCommand command = database.GetStoredProcCommand("pSystemParameterUpdate");
 					database.AddInParameter(command, "@SystemParameterID", DbType.Int32, this._SystemParameterID);
 					database.AddInParameter(command, "@Value", DbType.String, this._Value);
-					database.AddInParameter(command, "@UserName", DbType.String, Csla.ApplicationContext.User.Identity.Name);
-					database.AddInParameter(command, "@RowVersion", DbType.Binary, this._RowVersion);
+					database.AddInParameter(command, "@UserName", DbType.String, Csla.ApplicationContext.User == null ? System.Environment.UserName : Csla.ApplicationContext.User.Identity.Name);
+					database.AddParameter(command, "@RowVersion", DbType.Binary, 8, ParameterDirection.InputOutput, false, 0, 0, string.Empty, DataRowVersion.Default, this._RowVersion);
 					database.ExecuteNonQuery(command);
 					// Keeps the row version that the procedure leaves in @RowVersion, so the next
 					// save sends the current token.

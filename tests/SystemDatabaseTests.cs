@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Security.Principal;
 using Csla.Validation;
 using Xunit;
 
@@ -24,6 +25,21 @@ namespace Csla.Tests
       Assert.False(parameter.IsDirty);
       Assert.Equal(value, TestDatabase.Parameter(520));
       Assert.Equal(value, SystemParameterReadOnly.GetObject(520).Value);
+      Assert.Equal(TestDatabase.Scalar("SELECT RowVersion FROM SystemParameter WHERE SystemParameterID = 520"), parameter.RowVersion);
+
+      // Saved again with no principal at all.
+      AppDomain.CurrentDomain.SetPrincipalPolicy(PrincipalPolicy.NoPrincipal);
+      ApplicationContext.User = null;
+      try
+      {
+        parameter.Value = "20";
+        parameter.Save();
+      }
+      finally
+      {
+        AppDomain.CurrentDomain.SetPrincipalPolicy(PrincipalPolicy.UnauthenticatedPrincipal);
+      }
+      Assert.Equal("20", TestDatabase.Parameter(520));
     }
 
     [Fact]

@@ -41,6 +41,8 @@ namespace Csla.Core
     protected BusinessBase()
     {
       AddAuthorizationRules();
+      _validationRules = new ValidationRules(this);
+      AddBusinessRules();
     }
 
     public bool IsNew { get { return _isNew; } }
@@ -50,7 +52,8 @@ namespace Csla.Core
     public bool IsValid { get { return ValidationRules.IsValid; } }
 
     /// <summary>
-    /// The rules are added on first use, so they see the values the object was loaded with.
+    /// A new object gets its rules when it is constructed; a deserialized one, whose rules are not
+    /// serialized, gets them again on first use.
     /// </summary>
     protected ValidationRules ValidationRules
     {
