@@ -95,7 +95,7 @@ namespace Csla.Security
         {
 
             var rsaKey = new RSACryptoServiceProvider(new CspParameters() { KeyContainerName = "MyKeyContainer" });
-            Func<RSACryptoServiceProvider, object, RSACryptoServiceProvider> gpr = (rcsp, obj) => {
+            Func<RSACryptoServiceProvider, object, RSACryptoServiceProvider> importPublicKey = (rcsp, obj) => {
                 // Public key
                 AsymmetricKeyParameter asymKey = null;
                 if (obj is Org.BouncyCastle.X509.X509Certificate)
@@ -106,14 +106,14 @@ namespace Csla.Security
                 {
                     asymKey = obj as RsaKeyParameters;
                 }
-                var rcsp2 = DotNetUtilities.ToRSAParameters((RsaKeyParameters)asymKey);
-                rcsp.ImportParameters(rcsp2);
+                var publicParameters = DotNetUtilities.ToRSAParameters((RsaKeyParameters)asymKey);
+                rcsp.ImportParameters(publicParameters);
                 return rsaKey;
             };
-            Func<RSACryptoServiceProvider, RsaPrivateCrtKeyParameters, RSACryptoServiceProvider> gpr2 = (rcsp, rkp) =>
+            Func<RSACryptoServiceProvider, RsaPrivateCrtKeyParameters, RSACryptoServiceProvider> importPrivateKey = (rcsp, rkp) =>
             {
-                var cssp = DotNetUtilities.ToRSAParameters(rkp);
-                rcsp.ImportParameters(cssp);
+                var privateParameters = DotNetUtilities.ToRSAParameters(rkp);
+                rcsp.ImportParameters(privateParameters);
                 return rsaKey;
             };
 
@@ -132,9 +132,9 @@ namespace Csla.Security
             if (ob is AsymmetricCipherKeyPair)
                 ob = ((AsymmetricCipherKeyPair)ob).Private;
             if (ob is RsaPrivateCrtKeyParameters)
-                return gpr2(rsaKey, ob as RsaPrivateCrtKeyParameters);
+                return importPrivateKey(rsaKey, ob as RsaPrivateCrtKeyParameters);
             else
-                return gpr(rsaKey, ob);
+                return importPublicKey(rsaKey, ob);
         }
 
         static RSACryptoServiceProvider GetRSAProviderFromPemFile(String pemfile, String password)
@@ -164,8 +164,6 @@ namespace Csla.Security
         public static bool VerifySignedHash(Byte[] DataToVerify, Byte[] SignedData, String certfile)
         {
             var rsa = GetRSAProviderFromPemFile(certfile, string.Empty);
-            var pem = File.ReadAllText(certfile);
-            
             RSAParameters Key = rsa.ExportParameters(false);
 
             return VerifySignedHash(DataToVerify, SignedData, Key);
