@@ -106,8 +106,7 @@ namespace Csla
           {
             System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
             formatter.Binder = binder;
-            object result = formatter.Deserialize(buffer);
-            return result;
+            return formatter.Deserialize(buffer);
           }
         }
       }

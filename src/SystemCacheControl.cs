@@ -306,8 +306,7 @@ namespace Csla
             {
                 throw new System.Security.SecurityException("User not authorized to update a SystemCacheControl");
             }
-            SystemCacheControl systemCacheControl = base.Save();
-            return systemCacheControl;
+            return base.Save();
         }
 
         #endregion
@@ -585,8 +584,8 @@ namespace Csla
             // wrapped in SafeDataReader.
             _CSLABusinessObjectName = dr.GetString((int)eSystemCacheControl.CSLABusinessObjectName);
             _DisplayName = dr.GetString((int)eSystemCacheControl.DisplayName);
-            _UserCacheIndicator = dr.GetString((int)eSystemCacheControl.UserCacheIndicator) == "1" ? true : false;
-            _ActiveIndicator = dr.GetString((int)eSystemCacheControl.ActiveIndicator) == "1" ? true : false;
+            _UserCacheIndicator = dr.GetString((int)eSystemCacheControl.UserCacheIndicator) == "1";
+            _ActiveIndicator = dr.GetString((int)eSystemCacheControl.ActiveIndicator) == "1";
             _Description = dr.GetString((int)eSystemCacheControl.Description);
         }
 

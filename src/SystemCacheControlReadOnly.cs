@@ -301,8 +301,8 @@ namespace Csla
             this._DisplayName = dr.GetString((int)eSystemCacheControlReadOnly.DisplayName);
             // Oracle returns the indicator flags as strings. Only "1" maps to true, and any other
             // value, such as "0" or "Y", maps to false.
-            this._UserCacheIndicator = ((string)dr.GetString((int)eSystemCacheControlReadOnly.UserCacheIndicator) == "1" ? true : false);
-            this._ActiveIndicator = ((string)dr.GetString((int)eSystemCacheControlReadOnly.ActiveIndicator) == "1" ? true : false);
+            this._UserCacheIndicator = dr.GetString((int)eSystemCacheControlReadOnly.UserCacheIndicator) == "1";
+            this._ActiveIndicator = dr.GetString((int)eSystemCacheControlReadOnly.ActiveIndicator) == "1";
             this._Description = dr.GetString((int)eSystemCacheControlReadOnly.Description);
             this._IsCslaBusinessObject = true;
         }

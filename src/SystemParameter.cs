@@ -335,7 +335,7 @@ namespace Csla
 					database.ExecuteNonQuery(command);
 					// Keeps the row version that the procedure leaves in @RowVersion, so the next
 					// save sends the current token.
-					_RowVersion = ((byte[])(database.GetParameterValue(command, "@RowVersion")));
+					_RowVersion = (byte[])database.GetParameterValue(command, "@RowVersion");
 				}
 			}
 		}
