@@ -165,7 +165,7 @@ namespace Csla
                     {
                         // The entry is fetched under the same upper-cased key used by the Contains
                         // check.
-                        object typeOfObject = CSLACache.Get(this._CSLABusinessObjectName.ToUpper());
+                        object cachedObject = CSLACache.Get(this._CSLABusinessObjectName.ToUpper());
 
                         // exception handling is required as we are going to display a CSLA object from an Assembly which might be
                         // out of data, hence we might run into Deserialization exceptions
@@ -173,7 +173,7 @@ namespace Csla
 
                         try
                         {
-                            _NumberofRecordsCached = ((IBindingList)typeOfObject).Count;
+                            _NumberofRecordsCached = ((IBindingList)cachedObject).Count;
                         }
                         catch
                         { }

@@ -198,12 +198,12 @@ namespace Csla
 				// When no setting matches the key, the display name and comment stay empty. When
 				// several match, the last one wins. Example: a setting with description "Orders"
 				// and user "jdoe" gives the comment "Orders - jdoe".
-				foreach (SystemCacheControlReadOnly typeOfObject in this.Items)
+				foreach (SystemCacheControlReadOnly setting in this.Items)
 				{
-					if (((UserCslaCachedItem)(userCslaCachedItems[i])).Key == typeOfObject.CSLABusinessObjectName)
+					if (((UserCslaCachedItem)(userCslaCachedItems[i])).Key == setting.CSLABusinessObjectName)
 					{
-						displayName = typeOfObject.DisplayName;
-						comment = typeOfObject.Description + " - " + ((UserCslaCachedItem)(userCslaCachedItems[i])).UserName;
+						displayName = setting.DisplayName;
+						comment = setting.Description + " - " + ((UserCslaCachedItem)(userCslaCachedItems[i])).UserName;
 					}
 				}
 				SystemCacheControlReadOnly info = new SystemCacheControlReadOnly(((UserCslaCachedItem)(userCslaCachedItems[i])), displayName, comment);
@@ -237,14 +237,14 @@ namespace Csla
 				string displayName = string.Empty;
 				string comment = string.Empty;
 
-				foreach (SystemCacheControlReadOnly typeOfObject in this.Items)
+				foreach (SystemCacheControlReadOnly setting in this.Items)
 				{
-					if (((CriteriaCslaCachedItem)(criteriaCslaCachedItems[i])).Name == typeOfObject.CSLABusinessObjectName)
+					if (((CriteriaCslaCachedItem)(criteriaCslaCachedItems[i])).Name == setting.CSLABusinessObjectName)
 					{
-						displayName = typeOfObject.DisplayName;
+						displayName = setting.DisplayName;
 						// The comment is the setting's description, then " - ", then the criteria
 						// key.
-						comment = typeOfObject.Description + " - " + ((CriteriaCslaCachedItem)(criteriaCslaCachedItems[i])).CriteriaKey;
+						comment = setting.Description + " - " + ((CriteriaCslaCachedItem)(criteriaCslaCachedItems[i])).CriteriaKey;
 					}
 				}
 				SystemCacheControlReadOnly info = new SystemCacheControlReadOnly(((CriteriaCslaCachedItem)(criteriaCslaCachedItems[i])), displayName, comment);
