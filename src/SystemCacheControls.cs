@@ -7,13 +7,10 @@ namespace Csla
 	using Csla.Data;
 
 	/// <summary>
-	/// Editable root list. Saving it deletes, inserts and updates the children in one
-	/// DataPortal_Update.
+	/// List of cache control entries, as an editable root list. Saving it deletes, inserts and
+	/// updates the children in one DataPortal_Update.
 	/// </summary>
 	[Serializable]
-    /// <summary>
-    /// List of cache control entries.
-    /// </summary>
     public class SystemCacheControls : BusinessListBase<SystemCacheControls, SystemCacheControl>
 	{
 		#region Constructors and Methods

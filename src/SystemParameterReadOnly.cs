@@ -6,13 +6,10 @@ namespace Csla
 	using System.Data.Common;
 
 	/// <summary>
-	/// Read-only. Instances come only from GetObject or from the internal constructors that take a
-	/// reader.
+	/// Parameters that govern the application, read-only. Instances come only from GetObject or
+	/// from the internal constructors that take a reader.
 	/// </summary>
 	[Serializable]
-    /// <summary>
-    /// Parameters that govern the application.
-    /// </summary>
 	internal class SystemParameterReadOnly : ReadOnlyBase<SystemParameterReadOnly>
 	{
 		#region Constructors, Properties and Methods
